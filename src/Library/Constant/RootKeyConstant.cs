@@ -1,0 +1,7 @@
+namespace Framework.Library.Constant
+{
+    public static class RootKeyConstant
+    {
+        public const string ETFRegistryRootKey = @"SOFTWARE\ETF";
+    }
+}

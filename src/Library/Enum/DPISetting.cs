@@ -1,0 +1,4 @@
+namespace Framework.Library.Enum
+{
+    public enum DPISetting { D96, D120 }
+}

@@ -1,0 +1,4 @@
+namespace Framework.Library.Enum
+{
+    public enum UIStyle { Consumer, Commercial }
+}
