@@ -96,6 +96,7 @@ namespace Framework.Tests
         string Place(string key)
         {
             var path = String.Format(@"{0}\{1}\Framework.Tests.dll", Helper.BaseFolder, key);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Copy(typeof(HostTests).Assembly.Location, path, true);
             placed.Add(path);
             return path;

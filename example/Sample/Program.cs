@@ -34,7 +34,9 @@ namespace Sample
                 key.SetValue(APRegistryValue.MenuPluginAssembly, "SamplePlugin");
                 key.SetValue(APRegistryValue.MenuPluginClass, "SamplePlugin.SampleMenu");
             }
-            File.Copy(Path.Combine(Helper.BaseFolder, "SamplePlugin.dll"), String.Format(@"{0}\sample\SamplePlugin.dll", Helper.BaseFolder), true);
+            string plugin = String.Format(@"{0}\sample\SamplePlugin.dll", Helper.BaseFolder);
+            Directory.CreateDirectory(Path.GetDirectoryName(plugin));
+            File.Copy(Path.Combine(Helper.BaseFolder, "SamplePlugin.dll"), plugin, true);
             string style = eAPHelper.GetCurrentUITheme() == UIStyle.Consumer ? "consumer" : "commercial";
             string dpi = eAPHelper.GetDPISetting() == DPISetting.D120 ? "D120" : "D96";
             new Bitmap(32, 32).Save(String.Format(@"{0}\sample_{1}_{2}_N.png", icons, style, dpi));
