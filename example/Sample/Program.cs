@@ -14,7 +14,7 @@ using Framework.Utility;
 namespace Sample
 {
     /// <summary>
-    /// Does a caller's part: registers SamplePlugin as an installer would, then runs each job of AppHost and PluginHost
+    /// Does a caller's part: registers SamplePlugin as an installer would, then calls each public member of PluginHost and AppHost
     /// </summary>
     class Program
     {
